@@ -1,0 +1,8 @@
+namespace MakeGensenTyosyuhyoPdf
+{
+    class ConnectOmssAPI
+    {
+
+        
+    }
+}
