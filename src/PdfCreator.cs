@@ -766,7 +766,7 @@ namespace MakeGensenTyosyuhyoPdf
                         // the document is finished only after the form is gone.
                         form.Close();
                         //オブジェクトの解放
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(form);
+                        if (System.Runtime.InteropServices.Marshal.IsComObject(form)) System.Runtime.InteropServices.Marshal.ReleaseComObject(form);
                         // Clearing the reference keeps the released COM object from being used
                         // again.
                         form = null;
@@ -795,7 +795,7 @@ namespace MakeGensenTyosyuhyoPdf
             {
                 // Runs on success and on failure, so the drawing object's COM reference is
                 // released exactly once per call.
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(printer);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(printer)) System.Runtime.InteropServices.Marshal.ReleaseComObject(printer);
                 printer = null;
             }
         }

@@ -1,0 +1,118 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace MakeGensenTyosyuhyoPdf.Tests
+{
+    /// <summary>Runs the program and the stand-ins as processes under Mono, as a user would.</summary>
+    internal static class Harness
+    {
+        public static readonly string BinDir = Path.GetDirectoryName(typeof(Harness).Assembly.Location);
+        public static readonly string Home = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "gensen-test-home-" + Process.GetCurrentProcess().Id)).FullName;
+        public static readonly string RepoRoot = FindRepoRoot();
+        private static readonly string LogPath = Path.Combine(BinDir, "trace.log");
+
+        private static string FindRepoRoot()
+        {
+            DirectoryInfo dir = new DirectoryInfo(BinDir);
+            while (!File.Exists(Path.Combine(dir.FullName, "src", "Sql", "schema.sql"))) dir = dir.Parent;
+            return dir.FullName;
+        }
+
+        public static Process Start(string exe, IEnumerable<string> args)
+        {
+            ProcessStartInfo psi = new ProcessStartInfo("mono", string.Join(" ", new[] { exe }.Concat(args).Select(Quote)))
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                StandardOutputEncoding = Encoding.UTF8,
+            };
+            psi.EnvironmentVariables["LANG"] = "C.UTF-8";
+            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            psi.EnvironmentVariables["HOME"] = Home;
+            return Process.Start(psi);
+        }
+
+        private static string Quote(string arg)
+        {
+            return "\"" + arg.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
+        }
+
+        /// <summary>Runs the program; returns its exit code, what it printed and what it logged.</summary>
+        public static (int Code, string Output, string Log) Run(params string[] args)
+        {
+            long logStart = File.Exists(LogPath) ? new FileInfo(LogPath).Length : 0;
+            using (Process p = Start(Path.Combine(BinDir, "MakeGensenTyosyuhyoPdf.exe"), args))
+            {
+                string output = p.StandardOutput.ReadToEnd().Trim();
+                Assert.True(p.WaitForExit(120000), "the program did not finish");
+                string log = "";
+                if (File.Exists(LogPath))
+                {
+                    byte[] all = File.ReadAllBytes(LogPath);
+                    log = Encoding.UTF8.GetString(all, (int)logStart, all.Length - (int)logStart);
+                }
+                return (p.ExitCode, output, log);
+            }
+        }
+
+        /// <summary>The "name: text" lines of a PDF written by the renderer stand-in, exactly as set.</summary>
+        public static List<string> PdfLines(string path)
+        {
+            string pdf = Encoding.ASCII.GetString(File.ReadAllBytes(path));
+            return Regex.Matches(pdf, "<([0-9A-F]*)> Tj").Cast<Match>()
+                .Select(m => Encoding.BigEndianUnicode.GetString(Enumerable.Range(0, m.Groups[1].Length / 2)
+                    .Select(i => Convert.ToByte(m.Groups[1].Value.Substring(i * 2, 2), 16)).ToArray()))
+                .ToList();
+        }
+
+        public static string NewOutputDir()
+        {
+            return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "gensen-out-" + Guid.NewGuid().ToString("N"))).FullName;
+        }
+    }
+
+    /// <summary>The SQL Server stand-in on a free port, loaded with the schema, the sample rows and any extra SQL.</summary>
+    internal sealed class SqlServer : IDisposable
+    {
+        public const string User = "sa", Password = "Passw0rd";
+        private readonly Process process;
+
+        public SqlServer(params string[] extraSql)
+        {
+            List<string> args = new List<string> { "0", User, Password,
+                Path.Combine(Harness.RepoRoot, "src", "Sql", "schema.sql"), Path.Combine(Harness.RepoRoot, "stubs", "sample-data.sql") };
+            foreach (string sql in extraSql)
+            {
+                string file = Path.Combine(Harness.Home, Guid.NewGuid().ToString("N") + ".sql");
+                File.WriteAllText(file, sql);
+                args.Add(file);
+            }
+            process = Harness.Start(Path.Combine(Harness.BinDir, "SqlServerStandIn.exe"), args);
+            string ready = process.StandardOutput.ReadLine();
+            Assert.True(ready != null && ready.Contains("ready"), "the SQL Server stand-in did not start");
+            Server = "127.0.0.1," + ready.Substring(ready.LastIndexOf(':') + 1);
+        }
+
+        public string Server { get; private set; }
+
+        /// <summary>The program's eight arguments for one slip.</summary>
+        public string[] Args(int id, string outputDir, int fileType, string password = Password)
+        {
+            return new[] { "-" + id, "-" + outputDir, "-", "-" + Server, "-GENSEN", "-" + User, "-" + password, "-" + fileType };
+        }
+
+        public void Dispose()
+        {
+            if (!process.HasExited) process.Kill();
+            process.Dispose();
+        }
+    }
+}
