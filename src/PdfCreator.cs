@@ -46,7 +46,7 @@ namespace MakeGensenTyosyuhyoPdf
         private const string FILE_NAME_FORMATTER = "{0}_{1}_源泉徴収票_{2}.pdf";
 
         //暗号化　BLOWFISH KEY
-        private const string BLOWFISH_SECRET_KEY = "BLOWFISH_SECRET_KEY_BASE64_PLACEHOLDER";
+        private const string BLOWFISH_SECRET_KEY = "v/4jQAtA/I/ZjodNqweEvw==";
 
         /// <summary>
         /// Key of the FSKD_GENSEN row to print; GetData matches it together with RECORD_STATUS 1,
