@@ -3,8 +3,14 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
+using Newtonsoft.Json.Linq;
+using Org.BouncyCastle.Crypto.Engines;
+using Org.BouncyCastle.Crypto.Paddings;
+using Org.BouncyCastle.Crypto.Parameters;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -107,6 +113,72 @@ namespace MakeGensenTyosyuhyoPdf.Tests
         public string[] Args(int id, string outputDir, int fileType, string password = Password)
         {
             return new[] { "-" + id, "-" + outputDir, "-", "-" + Server, "-GENSEN", "-" + User, "-" + password, "-" + fileType };
+        }
+
+        public void Dispose()
+        {
+            if (!process.HasExited) process.Kill();
+            process.Dispose();
+        }
+    }
+
+    /// <summary>The OMSS stand-in on a free port, its client certificate installed under the tests' HOME.</summary>
+    internal sealed class Omss : IDisposable
+    {
+        private readonly Process process;
+        private readonly JObject data;
+
+        /// <param name="change">changes to the sample data file before the start</param>
+        public Omss(Action<JObject> change = null)
+        {
+            data = JObject.Parse(File.ReadAllText(Path.Combine(Harness.RepoRoot, "stubs", "Omss", "omss-data.json")));
+            change?.Invoke(data);
+            string file = Path.Combine(Harness.Home, Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(file, data.ToString());
+
+            ProcessStartInfo psi = new ProcessStartInfo("bash", "\"" + Path.Combine(Harness.RepoRoot, "stubs", "Omss", "install-cert.sh") + "\" " + (string)data["tenant_key"]) { UseShellExecute = false };
+            psi.EnvironmentVariables["HOME"] = Harness.Home;
+            using (Process install = Process.Start(psi)) { install.WaitForExit(); Assert.Equal(0, install.ExitCode); }
+
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            Url = "http://127.0.0.1:" + port;
+            process = Harness.Start(Path.Combine(Harness.BinDir, "OmssStandIn.exe"), new[] { port.ToString(), file });
+            string ready = process.StandardOutput.ReadLine();
+            Assert.True(ready != null && ready.Contains("ready"), "the OMSS stand-in did not start");
+        }
+
+        public string Url { get; private set; }
+
+        /// <summary>SQL that turns OMSS on and points its setting at this stand-in.</summary>
+        public string TurnOnSql
+        {
+            get { return "UPDATE INDM_OMSS_SETTING SET RIYOU_FLG = 1, URL = N'" + Encrypt(Url) + "';"; }
+        }
+
+        /// <summary>Blowfish ECB with PKCS7, Base64: the form of every stored setting and number.</summary>
+        private static string Encrypt(string plain)
+        {
+            PaddedBufferedBlockCipher cipher = new PaddedBufferedBlockCipher(new BlowfishEngine());
+            cipher.Init(true, new KeyParameter(Convert.FromBase64String("v/4jQAtA/I/ZjodNqweEvw==")));
+            return Convert.ToBase64String(cipher.DoFinal(Encoding.ASCII.GetBytes(plain)));
+        }
+
+        /// <summary>A listing ("Employees" or "Families?employeepersonid=...") as the service holds it now.</summary>
+        public JArray List(string what, string name)
+        {
+            using (WebClient web = new WebClient())
+            {
+                string tenant = "tenant_key=" + (string)data["tenant_key"];
+                string certificate = (string)JObject.Parse(web.DownloadString(Url + "/api/authentication/certificatetoken?" + tenant))["certificate_token"];
+                string login = new JObject { ["certificate_token"] = certificate, ["access_key"] = data["access_key"],
+                    ["useraccount"] = data["useraccount"], ["password"] = data["password"] }.ToString();
+                web.Headers["Content-Type"] = "application/json";
+                web.Headers["Authorization"] = (string)JObject.Parse(web.UploadString(Url + "/api/authentication/accesstoken?" + tenant, login))["access_token"];
+                return (JArray)JObject.Parse(web.DownloadString(Url + "/api/HumanResource/" + what + (what.Contains("?") ? "&" : "?") + tenant))[name];
+            }
         }
 
         public void Dispose()
