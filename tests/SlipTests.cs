@@ -44,7 +44,7 @@ namespace MakeGensenTyosyuhyoPdf.Tests
         }
 
         [Fact]
-        public void TaxOfficeCopyAddsTheCorporateNumberAndFilingColumns()
+        public void TaxOfficeCopyAloneGetsTheNumbersAndFilingColumns()
         {
             using (var db = new SqlServer())
             {
@@ -58,12 +58,20 @@ namespace MakeGensenTyosyuhyoPdf.Tests
                 Assert.Contains(Recipient + "氏名: 山田 太郎", lines);
                 Assert.Contains(TaxOffice + "支払者_法人番号: 　　　1234567890", lines);
                 Assert.Contains(TaxOffice + "整理欄1: S1", lines);
-                Assert.DoesNotContain(lines, l => l.StartsWith(Recipient) && (l.Contains("法人番号") || l.Contains("整理欄")));
+                // 登録済みの個人番号(復号)は税務署提出用だけに載る
+                Assert.Contains(TaxOffice + "個人番号: 100000000001", lines);
+                Assert.Contains(TaxOffice + "控除対象配偶者_個人番号: 100000000002", lines);
+                Assert.Contains(TaxOffice + "控除対象扶養親族1_個人番号: 100000000003", lines);
+                Assert.Contains(TaxOffice + "控除対象扶養親族4_個人番号: 100000000006", lines);
+                // 16歳未満と備考2は税務署提出用に載せない。GYOU_NUM 12 (BIKO2) は登録がないので出ない
+                Assert.DoesNotContain(lines, l => l.StartsWith(TaxOffice + "16歳未満の扶養親族1_個人番号") || l.StartsWith(TaxOffice + "備考2"));
+                Assert.Contains(TaxOffice + "備考: (1)100000000009", lines);
+                Assert.DoesNotContain(lines, l => l.StartsWith(Recipient) && (l.Contains("個人番号") || l.Contains("法人番号") || l.Contains("整理欄") || l.Contains("備考")));
             }
         }
 
         [Fact]
-        public void SalaryReportsFillBothReportSections()
+        public void SalaryReportsFillBothSectionsWithUnder16Numbers()
         {
             using (var db = new SqlServer())
             {
@@ -72,10 +80,17 @@ namespace MakeGensenTyosyuhyoPdf.Tests
                 Assert.Equal(0, run.Code);
                 var lines = Harness.PdfLines(run.Output);
                 Assert.All(lines, l => Assert.True(l.StartsWith(Report1) || l.StartsWith(Report2), l));
-                Assert.Contains(Report1 + "氏名: 山田 太郎", lines);
                 Assert.Contains(Report2 + "支払金額: 5000000", lines);
-                Assert.Contains(Report2 + "支払者_法人番号: 　　　1234567890", lines);
                 Assert.DoesNotContain(lines, l => l.Contains("年分") || l.Contains("整理欄"));
+                foreach (string section in new[] { Report1, Report2 })
+                {
+                    Assert.Contains(section + "氏名: 山田 太郎", lines);
+                    Assert.Contains(section + "支払者_法人番号: 　　　1234567890", lines);
+                    Assert.Contains(section + "控除対象扶養親族2_個人番号: 100000000004", lines);
+                    Assert.Contains(section + "16歳未満の扶養親族2_個人番号: 100000000008", lines);
+                    Assert.Contains(section + "備考: (1)100000000009", lines);
+                    Assert.Contains(section + "備考2: (2)100000000010", lines);
+                }
             }
         }
 

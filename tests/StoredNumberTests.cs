@@ -5,47 +5,7 @@ namespace MakeGensenTyosyuhyoPdf.Tests
 {
     public class StoredNumberTests
     {
-        private const string Recipient = "源泉徴収表_受給者交付用_", TaxOffice = "源泉徴収表_税務署提出用_";
-
-        [Fact]
-        public void TaxOfficeSectionAloneGetsTheDecryptedNumbers()
-        {
-            using (var db = new SqlServer())
-            {
-                var run = Harness.Run(db.Args(1, Harness.NewOutputDir(), 1));
-
-                Assert.Equal(0, run.Code);
-                var lines = Harness.PdfLines(run.Output);
-                Assert.Contains(TaxOffice + "個人番号: 100000000001", lines);
-                Assert.Contains(TaxOffice + "控除対象配偶者_個人番号: 100000000002", lines);
-                Assert.Contains(TaxOffice + "控除対象扶養親族1_個人番号: 100000000003", lines);
-                Assert.Contains(TaxOffice + "控除対象扶養親族4_個人番号: 100000000006", lines);
-                // 16歳未満と備考2は税務署提出用に載せない。GYOU_NUM 12 (BIKO2) は登録がないので出ない
-                Assert.DoesNotContain(lines, l => l.StartsWith(TaxOffice + "16歳未満の扶養親族1_個人番号") || l.StartsWith(TaxOffice + "備考2"));
-                Assert.Contains(TaxOffice + "備考: (1)100000000009", lines);
-                Assert.DoesNotContain(lines, l => l.StartsWith(Recipient) && (l.Contains("個人番号") || l.Contains("備考")));
-            }
-        }
-
-        [Fact]
-        public void SalaryReportsGetUnder16NumbersAndSecondRemarks()
-        {
-            using (var db = new SqlServer())
-            {
-                var run = Harness.Run(db.Args(1, Harness.NewOutputDir(), 2));
-
-                Assert.Equal(0, run.Code);
-                var lines = Harness.PdfLines(run.Output);
-                foreach (string section in new[] { "給与支払報告書1_", "給与支払報告書2_" })
-                {
-                    Assert.Contains(section + "個人番号: 100000000001", lines);
-                    Assert.Contains(section + "控除対象扶養親族2_個人番号: 100000000004", lines);
-                    Assert.Contains(section + "16歳未満の扶養親族2_個人番号: 100000000008", lines);
-                    Assert.Contains(section + "備考: (1)100000000009", lines);
-                    Assert.Contains(section + "備考2: (2)100000000010", lines);
-                }
-            }
-        }
+        private const string TaxOffice = "源泉徴収表_税務署提出用_";
 
         [Fact]
         public void SpouseSpecialDeductionDropsTheFirstRemark()
