@@ -33,7 +33,6 @@ namespace CoReportsU
 
     public class CrDrawClass : CrDraw
     {
-        private readonly Dictionary<int, object> options = new Dictionary<int, object>();
         private readonly List<string> lines = new List<string>();
         private string outputPath;
 
@@ -46,9 +45,9 @@ namespace CoReportsU
             Printer = new CoReportsCoreU.CrPrinter();
         }
 
+        /// <summary>PDF options (title, passwords, compression): not rendered.</summary>
         public void set_OptionValue(int index, object value)
         {
-            options[index] = value;
         }
 
         public int StartOption(int mediaType, string path)

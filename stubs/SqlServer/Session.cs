@@ -238,7 +238,7 @@ namespace SqlServerStandIn
 
         #region result sets
 
-        private enum ColumnType { SmallInt, Int, BigInt, Float, Bit, DateTime, NVarChar, NVarCharMax }
+        private enum ColumnType { SmallInt, Int, BigInt, DateTime, NVarChar, NVarCharMax }
 
         private static ColumnType TypeOf(ResultSet rs, int column)
         {
@@ -247,18 +247,15 @@ namespace SqlServerStandIn
             if (paren >= 0) declared = declared.Substring(0, paren);
             switch (declared.Trim())
             {
-                case "smallint": case "tinyint": return ColumnType.SmallInt;
+                case "smallint": return ColumnType.SmallInt;
                 case "int": case "integer": return ColumnType.Int;
                 case "bigint": return ColumnType.BigInt;
-                case "float": case "real": case "decimal": case "numeric": case "money": return ColumnType.Float;
-                case "bit": return ColumnType.Bit;
-                case "datetime": case "date": case "smalldatetime": case "datetime2": return ColumnType.DateTime;
+                case "datetime": return ColumnType.DateTime;
             }
             // text columns, and expressions without a declared type: by their values
             object first = rs.Rows.Select(row => row[column]).FirstOrDefault(v => v != null);
             if (declared == "" && (first is long || first is int))
                 return rs.Rows.All(row => row[column] == null || Math.Abs(Convert.ToInt64(row[column])) <= int.MaxValue) ? ColumnType.Int : ColumnType.BigInt;
-            if (declared == "" && first is double) return ColumnType.Float;
             return rs.Rows.Any(row => row[column] != null && Text(row[column]).Length > 4000) ? ColumnType.NVarCharMax : ColumnType.NVarChar;
         }
 
@@ -274,8 +271,6 @@ namespace SqlServerStandIn
                     case ColumnType.SmallInt: t.Byte(0x26).Byte(2); break;
                     case ColumnType.Int: t.Byte(0x26).Byte(4); break;
                     case ColumnType.BigInt: t.Byte(0x26).Byte(8); break;
-                    case ColumnType.Float: t.Byte(0x6D).Byte(8); break;
-                    case ColumnType.Bit: t.Byte(0x68).Byte(1); break;
                     case ColumnType.DateTime: t.Byte(0x6F).Byte(8); break;
                     case ColumnType.NVarChar: t.Byte(0xE7).UShort(8000).Bytes(Collation); break;
                     case ColumnType.NVarCharMax: t.Byte(0xE7).UShort(0xFFFF).Bytes(Collation); break;
@@ -303,8 +298,6 @@ namespace SqlServerStandIn
                 case ColumnType.SmallInt: t.Byte(2).Bytes(BitConverter.GetBytes(Convert.ToInt16(value))); break;
                 case ColumnType.Int: t.Byte(4).Int(Convert.ToInt32(value)); break;
                 case ColumnType.BigInt: t.Byte(8).Bytes(BitConverter.GetBytes(Convert.ToInt64(value))); break;
-                case ColumnType.Float: t.Byte(8).Bytes(BitConverter.GetBytes(Convert.ToDouble(value, CultureInfo.InvariantCulture))); break;
-                case ColumnType.Bit: t.Byte(1).Byte(Convert.ToBoolean(value) ? (byte)1 : (byte)0); break;
                 case ColumnType.DateTime:
                     DateTime d = value is DateTime ? (DateTime)value : DateTime.Parse(Text(value), CultureInfo.InvariantCulture);
                     t.Byte(8).Int((d.Date - BaseDate).Days).Int((int)Math.Round(d.TimeOfDay.TotalMilliseconds * 0.3));
@@ -386,27 +379,20 @@ namespace SqlServerStandIn
                 byte type = Byte();
                 switch (type)
                 {
-                    case 0x26: case 0x68: case 0x6D: case 0x6F:   // INTN, BITN, FLTN, DATETIMN
+                    case 0x26:   // INTN
                         Byte();
                         byte[] v = Take(Byte());
                         if (v.Length == 0) return null;
-                        if (type == 0x68) return v[0] != 0;
-                        if (type == 0x6D) return v.Length == 8 ? BitConverter.ToDouble(v, 0) : BitConverter.ToSingle(v, 0);
-                        if (type == 0x6F)
-                            return BaseDate.AddDays(BitConverter.ToInt32(v, 0)).AddMilliseconds(BitConverter.ToUInt32(v, 4) / 0.3);
                         return v.Length == 1 ? v[0] : v.Length == 2 ? BitConverter.ToInt16(v, 0) : v.Length == 4 ? BitConverter.ToInt32(v, 0) : (object)BitConverter.ToInt64(v, 0);
-                    case 0xE7: case 0xEF: case 0xA7: case 0xAF:   // NVARCHAR, NCHAR, BIGVARCHAR, BIGCHAR
+                    case 0xE7:   // NVARCHAR
                         int max = UShort();
                         Take(5);
                         byte[] data = max == 0xFFFF ? Plp() : Sized();
-                        if (data == null) return null;
-                        return type == 0xE7 || type == 0xEF ? Encoding.Unicode.GetString(data) : Encoding.GetEncoding(1252).GetString(data);
-                    case 0x63: case 0x23:   // NTEXT, TEXT
+                        return data == null ? null : Encoding.Unicode.GetString(data);
+                    case 0x63:   // NTEXT (a long statement)
                         Take(4 + 5);
                         int length = BitConverter.ToInt32(Take(4), 0);
-                        if (length < 0) return null;
-                        byte[] text = Take(length);
-                        return type == 0x63 ? Encoding.Unicode.GetString(text) : Encoding.GetEncoding(1252).GetString(text);
+                        return length < 0 ? null : Encoding.Unicode.GetString(Take(length));
                     default:
                         throw new NotSupportedException(string.Format("Parameter type 0x{0:X2} is not served.", type));
                 }
