@@ -85,25 +85,46 @@ namespace MakeGensenTyosyuhyoPdf.Tests
         }
     }
 
+    /// <summary>A stand-in run as a process for one test: started, awaited until it says it is ready, killed.</summary>
+    internal abstract class StandIn : IDisposable
+    {
+        private Process process;
+
+        /// <returns>the line in which the stand-in says it is ready</returns>
+        protected string Launch(string exe, IEnumerable<string> args)
+        {
+            process = Harness.Start(Path.Combine(Harness.BinDir, exe), args);
+            string ready = process.StandardOutput.ReadLine();
+            Assert.True(ready != null && ready.Contains("ready"), exe + " did not start");
+            return ready;
+        }
+
+        /// <summary>A file of the given content under the tests' HOME.</summary>
+        protected static string TempFile(string extension, string content)
+        {
+            string file = Path.Combine(Harness.Home, Guid.NewGuid().ToString("N") + extension);
+            File.WriteAllText(file, content);
+            return file;
+        }
+
+        public void Dispose()
+        {
+            if (!process.HasExited) process.Kill();
+            process.Dispose();
+        }
+    }
+
     /// <summary>The SQL Server stand-in on a free port, loaded with the schema, the sample rows and any extra SQL.</summary>
-    internal sealed class SqlServer : IDisposable
+    internal sealed class SqlServer : StandIn
     {
         public const string User = "sa", Password = "Passw0rd";
-        private readonly Process process;
 
         public SqlServer(params string[] extraSql)
         {
             List<string> args = new List<string> { "0", User, Password,
                 Path.Combine(Harness.RepoRoot, "src", "Sql", "schema.sql"), Path.Combine(Harness.RepoRoot, "stubs", "sample-data.sql") };
-            foreach (string sql in extraSql)
-            {
-                string file = Path.Combine(Harness.Home, Guid.NewGuid().ToString("N") + ".sql");
-                File.WriteAllText(file, sql);
-                args.Add(file);
-            }
-            process = Harness.Start(Path.Combine(Harness.BinDir, "SqlServerStandIn.exe"), args);
-            string ready = process.StandardOutput.ReadLine();
-            Assert.True(ready != null && ready.Contains("ready"), "the SQL Server stand-in did not start");
+            args.AddRange(extraSql.Select(sql => TempFile(".sql", sql)));
+            string ready = Launch("SqlServerStandIn.exe", args);
             Server = "127.0.0.1," + ready.Substring(ready.LastIndexOf(':') + 1);
         }
 
@@ -114,18 +135,11 @@ namespace MakeGensenTyosyuhyoPdf.Tests
         {
             return new[] { "-" + id, "-" + outputDir, "-", "-" + Server, "-GENSEN", "-" + User, "-" + password, "-" + fileType };
         }
-
-        public void Dispose()
-        {
-            if (!process.HasExited) process.Kill();
-            process.Dispose();
-        }
     }
 
     /// <summary>The OMSS stand-in on a free port, its client certificate installed under the tests' HOME.</summary>
-    internal sealed class Omss : IDisposable
+    internal sealed class Omss : StandIn
     {
-        private readonly Process process;
         private readonly JObject data;
 
         /// <param name="change">changes to the sample data file before the start</param>
@@ -133,8 +147,7 @@ namespace MakeGensenTyosyuhyoPdf.Tests
         {
             data = JObject.Parse(File.ReadAllText(Path.Combine(Harness.RepoRoot, "stubs", "Omss", "omss-data.json")));
             change?.Invoke(data);
-            string file = Path.Combine(Harness.Home, Guid.NewGuid().ToString("N") + ".json");
-            File.WriteAllText(file, data.ToString());
+            string file = TempFile(".json", data.ToString());
 
             ProcessStartInfo psi = new ProcessStartInfo("bash", "\"" + Path.Combine(Harness.RepoRoot, "stubs", "Omss", "install-cert.sh") + "\" " + (string)data["tenant_key"]) { UseShellExecute = false };
             psi.EnvironmentVariables["HOME"] = Harness.Home;
@@ -145,9 +158,7 @@ namespace MakeGensenTyosyuhyoPdf.Tests
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             Url = "http://127.0.0.1:" + port;
-            process = Harness.Start(Path.Combine(Harness.BinDir, "OmssStandIn.exe"), new[] { port.ToString(), file });
-            string ready = process.StandardOutput.ReadLine();
-            Assert.True(ready != null && ready.Contains("ready"), "the OMSS stand-in did not start");
+            Launch("OmssStandIn.exe", new[] { port.ToString(), file });
         }
 
         public string Url { get; private set; }
@@ -179,12 +190,6 @@ namespace MakeGensenTyosyuhyoPdf.Tests
                 web.Headers["Authorization"] = (string)JObject.Parse(web.UploadString(Url + "/api/authentication/accesstoken?" + tenant, login))["access_token"];
                 return (JArray)JObject.Parse(web.DownloadString(Url + "/api/HumanResource/" + what + (what.Contains("?") ? "&" : "?") + tenant))[name];
             }
-        }
-
-        public void Dispose()
-        {
-            if (!process.HasExited) process.Kill();
-            process.Dispose();
         }
     }
 }
