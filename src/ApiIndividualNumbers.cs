@@ -95,7 +95,6 @@ namespace MakeGensenTyosyuhyoPdf
                 req.ContentType = "application/json";
                 req.Method = "GET";
                 req.ClientCertificates.Add(Omsscertificate);
-                req.ContentLength = postDataBytes.Length;
 
                 HttpWebResponse response = (HttpWebResponse)req.GetResponse();
 
@@ -303,7 +302,6 @@ namespace MakeGensenTyosyuhyoPdf
             req.ContentType = "application/json";
             req.Headers.Set("Authorization", OmssAccessToken);
             req.Method = "GET";
-            req.ContentLength = postDataBytes.Length;
 
             HttpWebResponse response = (HttpWebResponse)req.GetResponse();
 
@@ -496,7 +494,6 @@ namespace MakeGensenTyosyuhyoPdf
             req.ContentType = "application/json";
             req.Headers.Set("Authorization", OmssAccessToken);
             req.Method = "GET";
-            req.ContentLength = postDataBytes.Length;
 
             HttpWebResponse response = (HttpWebResponse)req.GetResponse();
 
@@ -591,7 +588,6 @@ namespace MakeGensenTyosyuhyoPdf
                 req.ContentType = "application/json";
                 req.Headers.Set("Authorization", OmssAccessToken);
                 req.Method = "GET";
-                req.ContentLength = postDataBytes.Length;
 
                 HttpWebResponse response = (HttpWebResponse)req.GetResponse();
 

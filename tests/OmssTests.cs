@@ -22,6 +22,7 @@ namespace MakeGensenTyosyuhyoPdf.Tests
                 var run = Harness.Run(db.Args(1, Harness.NewOutputDir(), 1));
 
                 Assert.Equal(0, run.Code);
+                Assert.DoesNotContain("OMSS APIエラー", run.Log);   // GET は本文なしで送る
                 var lines = Harness.PdfLines(run.Output);
                 Assert.Contains(TaxOffice + "個人番号: 200000000001", lines);
                 Assert.Contains(TaxOffice + "控除対象配偶者_個人番号: 200000000002", lines);

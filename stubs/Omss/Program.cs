@@ -46,8 +46,10 @@ namespace OmssStandIn
             JToken answer;
             try
             {
-                // GET requests come with a Content-Length but no body: read a body only for the others
-                string body = request.HttpMethod == "GET" ? "" : new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd();
+                // a GET carries no content: one that announces a body (Content-Length) is refused
+                if (request.HttpMethod == "GET" && request.HasEntityBody)
+                    throw new HttpException(400, "GET with a body");
+                string body = new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd();
                 answer = Route(request, body);
             }
             catch (HttpException ex)
