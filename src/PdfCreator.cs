@@ -167,8 +167,8 @@ namespace MakeGensenTyosyuhyoPdf
             using (SqlConnection conn = new SqlConnection(this.ConnectionString))
             {
                 conn.Open();
-                // If any of the five lookups throws, all five results are replaced below, so a
-                // partial failure never mixes real and empty data.
+                // If any of the five lookups throws, the exception leaves Export, so no PDF is
+                // written without the numbers it should hold.
                 try
                 {
                     dtHoujin = GetData_Houjin(conn);
@@ -182,13 +182,8 @@ namespace MakeGensenTyosyuhyoPdf
                 }
                 catch
                 {
-                    // With empty tables the service check below fails on Rows.Count, no stored
-                    // numbers or corporate number are printed, and the PDF is still produced.
-                    dtHoujin = new DataTable();
-                    dtSettingOmss = new DataTable();
-                    dtRelation = new DataTable();
-                    dtKojinNumber = new DataTable();
-                    relationCode = "";
+                    // Main logs the exception and prints 4.
+                    throw;
                 }
             }
             // Years before 2016 never contact the external service, so IsOmss stays false and

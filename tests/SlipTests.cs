@@ -147,6 +147,20 @@ namespace MakeGensenTyosyuhyoPdf.Tests
         }
 
         [Fact]
+        public void FailedNumberLookupIsLoggedAndPrintsFourWithNoFile()
+        {
+            using (var db = new SqlServer("DROP TABLE INDD_KOJIN_NUM;"))
+            {
+                string dir = Harness.NewOutputDir();
+                var run = Harness.Run(db.Args(1, dir, 1));
+
+                Assert.Equal(4, run.Code);
+                Assert.Contains("INDD_KOJIN_NUM", run.Log);
+                Assert.Empty(Directory.GetFiles(dir));
+            }
+        }
+
+        [Fact]
         public void OutputFolderThatCannotBeMadeIsLoggedAndPrintsFour()
         {
             using (var db = new SqlServer())
