@@ -125,7 +125,7 @@ namespace MakeGensenTyosyuhyoPdf
                 Logger.Write(string.Format("OMSS APIエラー(Exception)。FetchOmssCertificatonToken:{0}", ex.ToString()));
             }
 
-            return "";
+            return "error";
         }
         private static X509Certificate GetUseCertificate(String Tenant_Key)
         {
@@ -425,6 +425,7 @@ namespace MakeGensenTyosyuhyoPdf
             }
             catch (WebException we)
             {
+                Logger.Write(string.Format("OMSS APIエラー。ChangeOmssMatchingId:{0}", we.ToString()));
                 if (we.Response != null)
                 {
                     StreamReader sr = new System.IO.StreamReader(we.Response.GetResponseStream());
@@ -519,7 +520,7 @@ namespace MakeGensenTyosyuhyoPdf
                     individualnumberFamily[0, 0] = individualnumberTxt;
                     individualnumberFamily[0, 1] = body.families[i].name;
                 }
-                else
+                else if (divnum < individualnumberFamily.GetLength(0))
                 {
                     individualnumberFamily[divnum, 0] = individualnumberTxt;
                     individualnumberFamily[divnum, 1] = body.families[i].name;

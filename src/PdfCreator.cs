@@ -701,6 +701,7 @@ namespace MakeGensenTyosyuhyoPdf
             iRet = printer.StartOption((int)CoReportsConstant.CrOutputMediaType.cromediaPDF, output_path);
             if (!iRet.Equals((int)CoReportsConstant.CrErrorCodes.crError_ERROR_SUCCESS))
             {
+                if (System.Runtime.InteropServices.Marshal.IsComObject(printer)) System.Runtime.InteropServices.Marshal.ReleaseComObject(printer);
                 throw new ApplicationException(string.Format("StartOptionでエラーが発生しました。CoReportsエラーコード{0}", iRet));
             }
 
