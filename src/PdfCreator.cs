@@ -1882,27 +1882,27 @@ namespace MakeGensenTyosyuhyoPdf
                 DateTime now = DateTime.Now;
                 string dir = AppDomain.CurrentDomain.BaseDirectory + "Log";
                 Directory.CreateDirectory(dir);
-                string srcFilePath = dir + "\\TraceLog" + now.ToString("dd") + ".log";
-                string destFilePath = dir + "\\TraceLog" + now.AddDays(1).ToString("dd") + ".log";
-                File.Delete(destFilePath);
-                string s = now.ToString("yyyy/MM/dd HH:mm:ss") + "\t" + msg;
+                string logFilePath = dir + "\\TraceLog" + now.ToString("dd") + ".log";
+                string logFilePathAfterOneDay = dir + "\\TraceLog" + now.AddDays(1).ToString("dd") + ".log";
+                File.Delete(logFilePathAfterOneDay);
+                string logMsg = now.ToString("yyyy/MM/dd HH:mm:ss") + "\t" + msg;
                 if (ex != null)
                 {
-                    s += "\n" + ex.ToString();
+                    logMsg += "\n" + ex.ToString();
                 }
-                StreamWriter w = null;
+                StreamWriter sw = null;
 
                 try
                 {
-                    w = new StreamWriter(srcFilePath, true, System.Text.Encoding.GetEncoding("Shift-JIS"));
-                    w.WriteLine(s);
+                    sw = new StreamWriter(logFilePath, true, System.Text.Encoding.GetEncoding("Shift-JIS"));
+                    sw.WriteLine(logMsg);
                 }
                 catch
                 {
                 }
                 finally
                 {
-                    if (w != null) w.Close();
+                    if (sw != null) sw.Close();
                 }
             }
             catch
