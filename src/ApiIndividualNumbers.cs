@@ -82,9 +82,6 @@ namespace MakeGensenTyosyuhyoPdf
                 postdata += String.Format("{0}={1}&", key, ht[key]);
             }
 
-            // 投げるデータをbyte型配列に格納
-            byte[] postDataBytes = System.Text.Encoding.ASCII.GetBytes(postdata);
-
             try
             {
                 X509Certificate Omsscertificate = GetUseCertificate(OmssTenantKey);
@@ -105,13 +102,9 @@ namespace MakeGensenTyosyuhyoPdf
                 st.Close();
                 if (res.IndexOf("certificate_token") < 0)
                 {
-                    Logger.Write(string.Format("OMSS APIエラー(can't certification)。FetchOmssCertificatonToken:{0}", res.ToString()));
+                    Logger.Write(string.Format("OMSS APIエラー(can't certification)。FetchOmssCertificatonToken:{0}", res));
                     return "error";
                 }
-                string jsonString;
-
-
-                jsonString = JsonConvert.SerializeObject(res);
                 ApiCertificateTokenResponseBody body = JsonConvert.DeserializeObject<ApiCertificateTokenResponseBody>(res);
 
                 return body.certificate_token;
@@ -202,9 +195,6 @@ namespace MakeGensenTyosyuhyoPdf
                 postdata += String.Format("{0}={1}&", key, ht[key]);
             }
 
-            // 投げるデータをbyte型配列に格納
-            byte[] postDataBytes = System.Text.Encoding.ASCII.GetBytes(postdata);
-
             // HTTPリクエスト作成
             HttpWebRequest req = (HttpWebRequest)HttpWebRequest.Create(OmssUrl + api + "?" + postdata);
             req.ContentType = "application/json";
@@ -293,9 +283,6 @@ namespace MakeGensenTyosyuhyoPdf
             {
                 postdata += String.Format("{0}={1}&", key, ht[key]);
             }
-
-            // 投げるデータをbyte型配列に格納
-            byte[] postDataBytes = System.Text.Encoding.ASCII.GetBytes(postdata);
 
             HttpWebRequest req = (HttpWebRequest)HttpWebRequest.Create(OmssUrl + api + "/" + personId + "?" + postdata);
 
@@ -487,9 +474,6 @@ namespace MakeGensenTyosyuhyoPdf
                 postdata += String.Format("{0}={1}&", key, ht[key]);
             }
 
-            // 投げるデータをbyte型配列に格納
-            byte[] postDataBytes = System.Text.Encoding.ASCII.GetBytes(postdata);
-
             HttpWebRequest req = (HttpWebRequest)HttpWebRequest.Create(OmssUrl + api + "?" + postdata);
 
             req.ContentType = "application/json";
@@ -581,9 +565,6 @@ namespace MakeGensenTyosyuhyoPdf
                     postdata += String.Format("{0}={1}&", key, ht[key]);
                 }
 
-                // 投げるデータをbyte型配列に格納
-                byte[] postDataBytes = System.Text.Encoding.ASCII.GetBytes(postdata);
-
                 HttpWebRequest req = (HttpWebRequest)HttpWebRequest.Create(OmssUrl + api + "?" + postdata);
 
                 req.ContentType = "application/json";
@@ -614,7 +595,7 @@ namespace MakeGensenTyosyuhyoPdf
                         string[,] individualnumberFamilyTxt = FetchOmssIndividualNumberFamily(body.employees[k].personid, body.employees[k].matchingid, body.employees[k].employeeno);
                         individualnumber[0, 0] = individualnumberTxt;
                         individualnumber[0, 1] = body.employees[k].name;
-                        if (individualnumberFamilyTxt[0, 0].ToString() != "error")
+                        if (individualnumberFamilyTxt[0, 0] != "error")
                         {
                             for (int j = 0; j < individualnumberFamilyTxt.GetLength(0); j++)
                             {

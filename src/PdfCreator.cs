@@ -685,8 +685,6 @@ namespace MakeGensenTyosyuhyoPdf
             CoReportsU.CrDrawClass printer = null;
             CoReportsU.CrForm form = null;
             int iRet = 0;
-            // Built from the slip table; the fields below are read from dt.Rows[0] directly.
-            DataView dv = new DataView(dt);
 
             //プリンタオブジェクトを作成
             printer = new CoReportsU.CrDrawClass();
