@@ -169,22 +169,14 @@ namespace MakeGensenTyosyuhyoPdf
                 conn.Open();
                 // If any of the five lookups throws, the exception leaves Export, so no PDF is
                 // written without the numbers it should hold.
-                try
-                {
-                    dtHoujin = GetData_Houjin(conn);
-                    dtSettingOmss = GetData_SettingOmss(conn);
-                    dtRelation = GetData_Relation(conn, SyainCode);
-                    dtKojinNumber = GetData_KojinNumber(conn, SyainCode);
-                    // Looks up a relation code for the employee; it is sent to the external
-                    // service unless RELATION_FLG is 0, and it is empty when there is no unique
-                    // non-empty match.
-                    relationCode = GetData_SyainCode_From_Relation(conn, SyainCode);
-                }
-                catch
-                {
-                    // Main logs the exception and prints 4.
-                    throw;
-                }
+                dtHoujin = GetData_Houjin(conn);
+                dtSettingOmss = GetData_SettingOmss(conn);
+                dtRelation = GetData_Relation(conn, SyainCode);
+                dtKojinNumber = GetData_KojinNumber(conn, SyainCode);
+                // Looks up a relation code for the employee; it is sent to the external
+                // service unless RELATION_FLG is 0, and it is empty when there is no unique
+                // non-empty match.
+                relationCode = GetData_SyainCode_From_Relation(conn, SyainCode);
             }
             // Years before 2016 never contact the external service, so IsOmss stays false and
             // SetFieldData, which writes personal numbers only from 2016 anyway, never reads
